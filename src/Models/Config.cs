@@ -1,0 +1,16 @@
+namespace VigiaApi.Models
+{
+    /// <summary>
+    /// Connection data for the watchdog's own database. Program fills ConfiguracionGlobal from
+    /// appsettings.json at start.
+    /// </summary>
+    public class Config
+    {
+        public static Config ConfiguracionGlobal { get; set; }
+
+        public string instancia { get; set; }
+        public string bd { get; set; }
+        public string usuario { get; set; }
+        public string contraseña { get; set; }
+    }
+}
