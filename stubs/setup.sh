@@ -38,12 +38,10 @@ grep -q "db.monitor.example" /etc/hosts ||
 
 for servidor in SqlServer Servicios; do
     dotnet build -nologo -v q "$stubs/$servidor/$servidor.csproj" >/dev/null
-    if [ -f "$run/$servidor.pid" ]; then kill "$(cat "$run/$servidor.pid")" 2>/dev/null || true; fi
+    pkill -f "bin/Debug/net10.0/$servidor.dll" && sleep 1 || true
+    (cd "$stubs/$servidor"; setsid nohup dotnet "bin/Debug/net10.0/$servidor.dll" > "$run/$servidor.log" 2>&1 &)
 done
-sleep 1
 rm -f "$run/api10.down"
-(cd "$stubs/SqlServer" && setsid nohup dotnet bin/Debug/net10.0/SqlServer.dll > "$run/SqlServer.log" 2>&1 & echo $! > "$run/SqlServer.pid")
-(cd "$stubs/Servicios" && setsid nohup dotnet bin/Debug/net10.0/Servicios.dll > "$run/Servicios.log" 2>&1 & echo $! > "$run/Servicios.pid")
 
 for _ in $(seq 60); do
     if (exec 3<>/dev/tcp/127.0.0.1/57209) 2>/dev/null &&
