@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Prepares this machine for the watchdog and starts its stand-ins (run as root; safe to run again):
 # Debian packages, MariaDB with stubs/SqlServer/maestros.sql, a local CA and server certificate for
-# the HTTPS host names, those names and db.monitor.example on 127.0.0.1, then the two stand-in
+# the HTTPS host names (each CA named anew: Mono keeps one CA per subject), those names and db.monitor.example on 127.0.0.1, then the two stand-in
 # servers (stubs/SqlServer and stubs/Servicios) in the background. Their logs go to stubs/run/.
 set -euo pipefail
 stubs=$(cd "$(dirname "$0")" && pwd)
@@ -18,7 +18,7 @@ service mariadb status >/dev/null 2>&1 || service mariadb start >/dev/null
 mariadb < "$stubs/SqlServer/maestros.sql"
 
 if [ ! -f "$run/servidor.crt" ]; then
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=VIGIA APIS stand-in CA" \
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=VIGIA APIS stand-in CA $(date +%s)" \
         -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" \
         -keyout "$run/ca.key" -out "$run/ca.crt" 2>/dev/null
     openssl req -newkey rsa:2048 -nodes -subj "/CN=auth.monitor.example" \
