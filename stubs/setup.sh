@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
 # Prepares this machine for the watchdog and starts its stand-ins (run as root; safe to run again):
 # Debian packages, MariaDB with stubs/SqlServer/maestros.sql, a local CA and server certificate for
-# the HTTPS host names (each CA named anew: Mono keeps one CA per subject), those names and db.monitor.example on 127.0.0.1, then the two stand-in
-# servers (stubs/SqlServer and stubs/Servicios) in the background. Their logs go to stubs/run/.
+# the HTTPS host names (each CA named anew: Mono keeps one CA per subject), those names and
+# db.monitor.example on 127.0.0.1, then the two stand-in servers (stubs/SqlServer and
+# stubs/Servicios) in the background. Their logs go to stubs/run/.
 set -euo pipefail
 stubs=$(cd "$(dirname "$0")" && pwd)
 run="$stubs/run"
