@@ -178,16 +178,19 @@ class Sesion
             bool salida = (d[pos++] & 0x01) != 0;
             int inicioTipo = pos;
             object valor;
+            byte[] tipo; // TYPE_INFO as sent, written back in RETURNVALUE
             switch (d[pos])
             {
                 case 0x26: // INTN
                     pos += 2;
+                    tipo = d[inicioTipo..pos];
                     int n = d[pos++];
                     valor = n == 0 ? null : n switch { 1 => d[pos], 2 => BitConverter.ToInt16(d, pos), 4 => BitConverter.ToInt32(d, pos), _ => (object)BitConverter.ToInt64(d, pos) };
                     pos += n;
                     break;
                 case 0xE7: // NVARCHAR
                     pos += 1 + 2 + 5;
+                    tipo = d[inicioTipo..pos];
                     int bytes = BitConverter.ToUInt16(d, pos);
                     valor = bytes == 0xFFFF ? null : Encoding.Unicode.GetString(d, pos + 2, bytes);
                     pos += 2 + (bytes == 0xFFFF ? 0 : bytes);
@@ -195,7 +198,6 @@ class Sesion
                 default:
                     throw new NotSupportedException($"Tipo TDS 0x{d[pos]:X2} en {nombre}");
             }
-            byte[] tipo = d[inicioTipo..(d[inicioTipo] == 0x26 ? inicioTipo + 2 : inicioTipo + 8)];
             cmd.Parameters.AddWithValue("@p" + i, valor ?? DBNull.Value);
             if (salida)
             {
