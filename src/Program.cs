@@ -31,7 +31,11 @@ namespace VigiaApi
                 instancia = configuration["ConfiguracionGlobal:instancia"],
                 bd = configuration["ConfiguracionGlobal:bd"],
                 usuario = configuration["ConfiguracionGlobal:usuario"],
-                contraseña = configuration["ConfiguracionGlobal:contraseña"]
+                contraseña = configuration["ConfiguracionGlobal:contraseña"],
+                clienteId = configuration["ConfiguracionGlobal:clienteId"],
+                clientSecret = configuration["ConfiguracionGlobal:clientSecret"],
+                userId = configuration["ConfiguracionGlobal:userId"],
+                userPassword = configuration["ConfiguracionGlobal:userPassword"]
             };
 
             return new Vigia(configuration, new StringConnectionGenerator());

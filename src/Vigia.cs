@@ -323,8 +323,8 @@ namespace VigiaApi
 
             DateTime SendDate = DateTime.Now;
 
-            string stringConnectionMaestros = "Data Source=db.monitor.example,57209;Initial Catalog=Maestros;User ID=sa;" +
-            "Password=DB_PASSWORD;Connect Timeout=400;" +
+            string stringConnectionMaestros = new StringConnectionGenerator().GenerarStringConnection(Config.ConfiguracionGlobal.instancia,
+            Config.ConfiguracionGlobal.bd, Config.ConfiguracionGlobal.usuario, Config.ConfiguracionGlobal.contraseña) + ";Connect Timeout=400;" +
             "TrustServerCertificate=true";
             System.Windows.Forms.Timer encender = new System.Windows.Forms.Timer();
             encender.Interval = 3000;
@@ -466,10 +466,10 @@ namespace VigiaApi
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json";
-            var clienteId = "CLIENT_ID";
-            var clientSecret = "CLIENT_SECRET";
-            var userId = "usuario@monitor.example";
-            var userPassword = "USER_PASSWORD";
+            var clienteId = Config.ConfiguracionGlobal.clienteId;
+            var clientSecret = Config.ConfiguracionGlobal.clientSecret;
+            var userId = Config.ConfiguracionGlobal.userId;
+            var userPassword = Config.ConfiguracionGlobal.userPassword;
 
             // Construir la solicitud de token
             string requestData = "{\"clientId\":\"" + clienteId + "\",\"clientSecret\":\"" + clientSecret + "\",\"userId\":\"" + userId + "\",\"userPassword\":\"" + userPassword + "\"}";
@@ -478,26 +478,34 @@ namespace VigiaApi
             // characters take more than one byte.
             request.ContentLength = requestDataBytes.Length;
 
-            // Enviar la solicitud de token
-            using (Stream requestStream = request.GetRequestStream())
+            try
             {
-                requestStream.Write(requestDataBytes, 0, requestDataBytes.Length);
-            }
-
-            // Obtener la respuesta del servidor del backend
-            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-            {
-                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                // Enviar la solicitud de token
+                using (Stream requestStream = request.GetRequestStream())
                 {
-                    string responseData = reader.ReadToEnd();
-
-                    // Obtener el token de autenticación del backend
-                    JObject responseObj = JObject.Parse(responseData);
-                    // The response must contain a bearer_token field.
-                    string authToken = responseObj["bearer_token"].ToString();
-
-                    return authToken;
+                    requestStream.Write(requestDataBytes, 0, requestDataBytes.Length);
                 }
+
+                // Obtener la respuesta del servidor del backend
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                    {
+                        string responseData = reader.ReadToEnd();
+
+                        // Obtener el token de autenticación del backend
+                        JObject responseObj = JObject.Parse(responseData);
+                        // The response must contain a bearer_token field.
+                        string authToken = responseObj["bearer_token"].ToString();
+
+                        return authToken;
+                    }
+                }
+            }
+            catch (WebException)
+            {
+                // The token server refused the credentials or could not be reached.
+                return "";
             }
         }
 
@@ -508,11 +516,13 @@ namespace VigiaApi
             cpuCounter.NextValue(); // Es necesario llamar NextValue() para que los valores se inicialicen correctamente
             System.Threading.Thread.Sleep(1000); // Espera de 1 segundo para obtener un valor preciso
             var cpu = cpuCounter.NextValue();
+            cpuCounter.Dispose();
 
 
             // Consumo de RAM
             PerformanceCounter ramCounter = new PerformanceCounter("Memory", "Available MBytes");
             var availableRam = ramCounter.NextValue();
+            ramCounter.Dispose();
             var totalRam = GetTotalRamInMb();
             var usedRam = totalRam - availableRam;
             // Worked example: 16384 MB in total with 4096 MB available gives 12288 / 16384 × 100 =
@@ -527,12 +537,15 @@ namespace VigiaApi
         private static float GetTotalRamInMb()
         {
             ObjectQuery wql = new ObjectQuery("SELECT * FROM Win32_ComputerSystem");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql);
-            foreach (ManagementObject mo in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wql))
+            using (ManagementObjectCollection resultados = searcher.Get())
             {
-                // Only the first row is used. 1024 × 1024 = 1048576, so 17179869184 bytes becomes
-                // 16384 MB.
-                return Convert.ToSingle(mo["TotalPhysicalMemory"]) / (1024 * 1024); // Convertir Bytes a Megabytes
+                foreach (ManagementObject mo in resultados)
+                {
+                    // Only the first row is used. 1024 × 1024 = 1048576, so 17179869184 bytes becomes
+                    // 16384 MB.
+                    return Convert.ToSingle(mo["TotalPhysicalMemory"]) / (1024 * 1024); // Convertir Bytes a Megabytes
+                }
             }
             return 0;
         }

@@ -1,5 +1,6 @@
 // Stand-in for WMI (System.Management) where Mono has none: only what Vigia.GetTotalRamInMb
 // uses. Win32_ComputerSystem's TotalPhysicalMemory is read from /proc/meminfo.
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,7 +29,23 @@ namespace System.Management
         public object this[string propertyName] => propiedades[propertyName];
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectCollection : IEnumerable, IDisposable
+    {
+        private readonly List<ManagementObject> objetos;
+
+        internal ManagementObjectCollection(List<ManagementObject> objetos)
+        {
+            this.objetos = objetos;
+        }
+
+        public IEnumerator GetEnumerator() => objetos.GetEnumerator();
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly ObjectQuery query;
 
@@ -37,7 +54,7 @@ namespace System.Management
             this.query = query;
         }
 
-        public IEnumerable<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             if (!query.QueryString.Trim().EndsWith("FROM Win32_ComputerSystem", StringComparison.OrdinalIgnoreCase))
             {
@@ -46,7 +63,11 @@ namespace System.Management
             // MemTotal:       16316412 kB
             string memTotal = File.ReadLines("/proc/meminfo").First(l => l.StartsWith("MemTotal:"));
             ulong kb = ulong.Parse(memTotal.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]);
-            yield return new ManagementObject(new Dictionary<string, object> { ["TotalPhysicalMemory"] = kb * 1024 });
+            return new ManagementObjectCollection(new List<ManagementObject> { new ManagementObject(new Dictionary<string, object> { ["TotalPhysicalMemory"] = kb * 1024 }) });
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

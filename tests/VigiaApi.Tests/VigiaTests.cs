@@ -100,6 +100,20 @@ namespace VigiaApi.Tests
         }
 
         [Fact]
+        public void RondaConTokenRechazadoSigueYEnviaCorreoApi10()
+        {
+            int correosAntes = Correos().Length;
+            Vigia vigia = AbrirVigia();
+            Models.Config.ConfiguracionGlobal.clientSecret = "SECRETO_RECHAZADO";
+            Clic(vigia, "btnPrinIniciar");
+
+            string log = EsperarLog(vigia, "Fallo en la consulta a la API 'API 10'");
+
+            Assert.Contains("Error al obtener el token.", log);
+            Assert.Single(Correos().Skip(correosAntes), c => (int)c["templateId"] == 8);
+        }
+
+        [Fact]
         public void DetenerParaEnElSegundoCeroEIgnoraClicsMientrasDetiene()
         {
             // Far enough from second zero that no round starts before Detener is clicked.
