@@ -64,6 +64,7 @@ namespace VigiaApi
         public Vigia(IConfiguration configuration, StringConnectionGenerator generator)
         {
             InitializeComponent();
+            this.generator = generator;
             _random = new Random();
             _backgroundWorker = new BackgroundWorker
             {
@@ -323,7 +324,7 @@ namespace VigiaApi
 
             DateTime SendDate = DateTime.Now;
 
-            string stringConnectionMaestros = new StringConnectionGenerator().GenerarStringConnection(Config.ConfiguracionGlobal.instancia,
+            string stringConnectionMaestros = generator.GenerarStringConnection(Config.ConfiguracionGlobal.instancia,
             Config.ConfiguracionGlobal.bd, Config.ConfiguracionGlobal.usuario, Config.ConfiguracionGlobal.contraseña) + ";Connect Timeout=400;" +
             "TrustServerCertificate=true";
             System.Windows.Forms.Timer encender = new System.Windows.Forms.Timer();
