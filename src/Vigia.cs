@@ -354,7 +354,7 @@ namespace VigiaApi
                         _backgroundWorker.ReportProgress(3);
                         // DoWork runs off the UI thread, so the button has to be changed through
                         // Invoke.
-                        this.Invoke((Delegate)new Action(() =>
+                        this.Invoke(new Action(() =>
                         {
                             btnPrinIniciar.Text = "Iniciar";
                         }));
@@ -368,7 +368,7 @@ namespace VigiaApi
                         encender.Dispose();
                         e.Cancel = true;
                         _backgroundWorker.ReportProgress(3);
-                        this.Invoke((Delegate)new Action(() =>
+                        this.Invoke(new Action(() =>
                         {
                             btnPrinIniciar.Text = "Iniciar";
                         }));
@@ -530,7 +530,7 @@ namespace VigiaApi
             // 75%. The math is in float, so it never throws.
             var usageRamPercentage = (usedRam / totalRam) * 100;
 
-            cpuUsada = (float)cpu;
+            cpuUsada = cpu;
             ramUsada = usageRamPercentage;
 
         }
