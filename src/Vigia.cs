@@ -380,9 +380,9 @@ namespace VigiaApi
 
                     _backgroundWorker.ReportProgress(4);
 
-                    var token2 = GetToken();
+                    var authToken = GetToken();
 
-                    if (token2 == "")
+                    if (authToken == "")
                     {
                         _backgroundWorker.ReportProgress(8);
                     }
@@ -436,7 +436,7 @@ namespace VigiaApi
                     if (!apiAvailable)
                     {
                         ObtenerPlantilla(stringConnectionMaestros, 2);
-                        var resultEnvioCorreo1 = envioCorreoMasivo(new[] { "Soporte" }, cname.ToArray(), cemails.ToArray(), new[] { "LOGO1" }, new[] { rutalogoPrixus }, key, 2);
+                        var resultEnvioCorreo = envioCorreoMasivo(new[] { "Soporte" }, cname.ToArray(), cemails.ToArray(), new[] { "LOGO1" }, new[] { rutalogoPrixus }, key, 2);
                         _backgroundWorker.ReportProgress(2);
 
                     }
