@@ -114,7 +114,7 @@ namespace VigiaApi
                 Size = 100,
                 Direction = ParameterDirection.Output
             };
-            DataTable dt = cnn.ObtenerDataTable("sp_KhipuActualizarEstadoVigia",
+            cnn.ObtenerDataTable("sp_KhipuActualizarEstadoVigia",
                       Config.ConfiguracionGlobal.contraseña,
                       Config.ConfiguracionGlobal.instancia,
                       Config.ConfiguracionGlobal.bd,
@@ -151,7 +151,7 @@ namespace VigiaApi
                 Size = 100,
                 Direction = ParameterDirection.Output
             };
-            DataTable dt = cnn.ObtenerDataTable("sp_KhipuEstadoVigiaUpsert",
+            cnn.ObtenerDataTable("sp_KhipuEstadoVigiaUpsert",
                       Config.ConfiguracionGlobal.contraseña,
                       Config.ConfiguracionGlobal.instancia,
                       Config.ConfiguracionGlobal.bd,
@@ -181,7 +181,6 @@ namespace VigiaApi
         private bool Estado(EnumEstado TipoAcceso)
         {
             bool retorno = false;
-            string str = string.Empty;
 
             if (TipoAcceso == EnumEstado.Normal)
             {
@@ -248,11 +247,9 @@ namespace VigiaApi
             // Obtén el mensaje asociado al progreso
             if (_backgroundWorker != null && _backgroundWorker.IsBusy)
             {
-                int progress = 0;
                 string message = "";
 
-                progress = e.ProgressPercentage;
-                string userState = e.UserState as string;
+                int progress = e.ProgressPercentage;
 
                 // Progress codes map to fixed log texts. Code 4 opens a round and draws a
                 // separator. A code not listed here logs an empty message.
@@ -297,7 +294,6 @@ namespace VigiaApi
                 // Once the log passes 1000 lines, the box is emptied and starts over.
                 if (rtbPrinLog.Lines.Length > 1000)
                 {
-                    int startIndex = rtbPrinLog.Lines.Length - 1000;
                     rtbPrinLog.Text = "";
                 }
 
@@ -321,8 +317,6 @@ namespace VigiaApi
             // current.
             _cancellationTokenSource = new CancellationTokenSource(); // Crear un nuevo CancellationTokenSource
             var token = _cancellationTokenSource.Token;
-
-            DateTime SendDate = DateTime.Now;
 
             string stringConnectionMaestros = generator.GenerarStringConnection(Config.ConfiguracionGlobal.instancia,
             Config.ConfiguracionGlobal.bd, Config.ConfiguracionGlobal.usuario, Config.ConfiguracionGlobal.contraseña) + ";Connect Timeout=400;" +
@@ -772,17 +766,11 @@ namespace VigiaApi
         {
             string[] bccmail = { "soporte@monitor.example" };
 
-            string[] toEmail = ptonames;
-            string[] ccname = pccnames;
-            string[] ccmail = pccmail;
-            string[] ParametrosNombre = nombreParametros;
-            string[] Parametros = parametros;
-
             string[] adjuntos = { "" };
             string[] adjuntosNombre = { "" };
 
             var resultado = new correosMasivos();
-            var retorno = resultado.EnviarCorreosSendinBlueMasivo(toEmail, bccmail, ccname, ccmail, adjuntos, adjuntosNombre, ParametrosNombre, Parametros, "", tipoEmail, key, plantilla.ToString());
+            var retorno = resultado.EnviarCorreosSendinBlueMasivo(ptonames, bccmail, pccnames, pccmail, adjuntos, adjuntosNombre, nombreParametros, parametros, "", tipoEmail, key, plantilla.ToString());
             if (retorno)
             {
                 return true;
