@@ -430,7 +430,7 @@ namespace VigiaApi
                     if (!apiAvailable)
                     {
                         ObtenerPlantilla(stringConnectionMaestros, 2);
-                        var resultEnvioCorreo = envioCorreoMasivo(new[] { "Soporte" }, cname.ToArray(), cemails.ToArray(), new[] { "LOGO1" }, new[] { rutalogoPrixus }, key, 2);
+                        envioCorreoMasivo(new[] { "Soporte" }, cname.ToArray(), cemails.ToArray(), new[] { "LOGO1" }, new[] { rutalogoPrixus }, key, 2);
                         _backgroundWorker.ReportProgress(2);
 
                     }
