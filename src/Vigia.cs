@@ -509,7 +509,7 @@ namespace VigiaApi
             // Consumo de CPU
             PerformanceCounter cpuCounter = new PerformanceCounter("Processor Information", "% Processor Utility", "_Total", true);
             cpuCounter.NextValue(); // Es necesario llamar NextValue() para que los valores se inicialicen correctamente
-            System.Threading.Thread.Sleep(1000); // Espera de 1 segundo para obtener un valor preciso
+            Thread.Sleep(1000); // Espera de 1 segundo para obtener un valor preciso
             var cpu = cpuCounter.NextValue();
             cpuCounter.Dispose();
 
@@ -744,7 +744,7 @@ namespace VigiaApi
                 using (PerformanceCounter cpuCounter = new PerformanceCounter("Process", "% Processor Time", process.ProcessName, true))
                 {
                     cpuCounter.NextValue();
-                    System.Threading.Thread.Sleep(1000);
+                    Thread.Sleep(1000);
                     return cpuCounter.NextValue();
                 }
             }
