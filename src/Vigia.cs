@@ -769,8 +769,8 @@ namespace VigiaApi
             string[] adjuntos = { "" };
             string[] adjuntosNombre = { "" };
 
-            var resultado = new correosMasivos();
-            var retorno = resultado.EnviarCorreosSendinBlueMasivo(ptonames, bccmail, pccnames, pccmail, adjuntos, adjuntosNombre, nombreParametros, parametros, "", tipoEmail, key, plantilla.ToString());
+            var servicioCorreo = new correosMasivos();
+            var retorno = servicioCorreo.EnviarCorreosSendinBlueMasivo(ptonames, bccmail, pccnames, pccmail, adjuntos, adjuntosNombre, nombreParametros, parametros, "", tipoEmail, key, plantilla.ToString());
             if (retorno)
             {
                 return true;
