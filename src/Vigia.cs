@@ -321,8 +321,6 @@ namespace VigiaApi
             string stringConnectionMaestros = generator.GenerarStringConnection(Config.ConfiguracionGlobal.instancia,
             Config.ConfiguracionGlobal.bd, Config.ConfiguracionGlobal.usuario, Config.ConfiguracionGlobal.contraseña) + ";Connect Timeout=400;" +
             "TrustServerCertificate=true";
-            System.Windows.Forms.Timer encender = new System.Windows.Forms.Timer();
-            encender.Interval = 3000;
 
             // This shares the list object with cemails, so the reload below also shows up in the
             // addresses written to the log.
@@ -341,8 +339,6 @@ namespace VigiaApi
                 {
                     if (token.IsCancellationRequested)
                     {
-                        encender.Dispose();
-
                         // El trabajo ha sido cancelado
                         e.Cancel = true;
                         _backgroundWorker.ReportProgress(3);
@@ -359,7 +355,6 @@ namespace VigiaApi
                     // instead of the token being cancelled.
                     if (_backgroundWorker.CancellationPending)
                     {
-                        encender.Dispose();
                         e.Cancel = true;
                         _backgroundWorker.ReportProgress(3);
                         this.Invoke(new Action(() =>
