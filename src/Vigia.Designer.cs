@@ -132,7 +132,7 @@ namespace VigiaApi
             this.btnPrinModoMonitor.TabIndex = 0;
             this.btnPrinModoMonitor.Text = "Modo Monitor";
             this.btnPrinModoMonitor.UseVisualStyleBackColor = true;
-            this.btnPrinModoMonitor.Click += new System.EventHandler(this.btnPrinModoMonitor_Click_1);
+            this.btnPrinModoMonitor.Click += new System.EventHandler(this.btnPrinModoMonitor_Click);
             // 
             // btnPrinIniciar
             // 

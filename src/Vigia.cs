@@ -220,7 +220,7 @@ namespace VigiaApi
             return retorno;
         }
 
-        private void btnPrinModoMonitor_Click_1(object sender, EventArgs e)
+        private void btnPrinModoMonitor_Click(object sender, EventArgs e)
         {
 
             // A height of 90 collapses the top panel so the log takes most of the window.
