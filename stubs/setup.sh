@@ -15,7 +15,8 @@ if ! dpkg -s $paquetes >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $paquetes >/dev/null
 fi
 
-service mariadb status >/dev/null 2>&1 || service mariadb start >/dev/null
+# A server killed with its session leaves a pid file that can name a process not yet reaped.
+service mariadb status >/dev/null 2>&1 || { rm -f /run/mysqld/mysqld.pid; service mariadb start >/dev/null; }
 mariadb < "$stubs/SqlServer/maestros.sql"
 
 if [ ! -f "$run/servidor.crt" ]; then
