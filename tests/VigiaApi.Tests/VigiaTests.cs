@@ -121,6 +121,8 @@ namespace VigiaApi.Tests
             Vigia vigia = AbrirVigia();
             Clic(vigia, "btnPrinIniciar");
             Assert.Equal("Detener", EnUi(() => Control(vigia, "btnPrinIniciar").Text));
+            // The worker makes the token source that Detener cancels only once it has started.
+            EsperarLog(vigia, "Inicio de la consulta a la API.");
             Clic(vigia, "btnPrinIniciar");
             Assert.Equal("Deteniendo", EnUi(() => Control(vigia, "btnPrinIniciar").Text));
             Clic(vigia, "btnPrinIniciar");
